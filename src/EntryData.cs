@@ -19,6 +19,7 @@ namespace DdeCnt
 		{
 			private string str;
 			private IntPtr hdl;
+			private uint idInst;
 			public string Str{
 				get {
 					return str;
@@ -29,10 +30,10 @@ namespace DdeCnt
 					return hdl;
 				}
 			}
-			public serviceEntry(string trgService) {
+			public serviceEntry(uint trgIdInst, string trgService) {
 				str = trgService;
-				// Uses the static instance ID, so the constructor must set idInst before creating
-				// this entry.
+				// Keeps the instance ID of its EntryData for creating and freeing the handle.
+				idInst = trgIdInst;
 				hdl = Ddeml.DdeCreateStringHandle(idInst,trgService, codePage);
 			}
 			public void Clear() {
@@ -78,8 +79,8 @@ namespace DdeCnt
 		}
         private Dictionary<IntPtr, string> cnvDic = new Dictionary<IntPtr, string>();
 		private Dictionary<string, topicEntry> tpcDic = new Dictionary<string, topicEntry>();
-		static uint idInst;
-		static serviceEntry srv;
+		uint idInst;
+		serviceEntry srv;
 		topicEntry tpc;
 		#endregion
 
@@ -95,10 +96,8 @@ namespace DdeCnt
 				throw new Exception("DDEMLのインスタンスが不正です。");
 			// 保持
 			idInst = trgIdInst;
-			// idInst and srv are static, so a second EntryData replaces the instance ID and
-			// service handle seen by every existing instance; the earlier service handle is not
-			// freed here.
-			srv = new serviceEntry(trgService);
+			// idInst and srv belong to this EntryData alone.
+			srv = new serviceEntry(idInst, trgService);
 		}
 		/// <summary>
 		/// IDインスタンス
