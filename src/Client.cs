@@ -85,9 +85,7 @@ public class Client{
 				return	(IntPtr)Ddeml.DDE_FNOTPROCESSED;
 			}
 			wData.SetData( wPData );							//データ変換3 データセット
-			// The handle is freed only on the success path; the early returns above leave it
-			// alone.
-			Ddeml.DdeFreeDataHandle( hData );						//データハンドルを開放
+			// hData belongs to DDEML during the callback, so it is not freed here.
 			//■■アプリケーションコールバック
 			if( RecieveData == null ){							//変更情報アプリケーションへの通知指示がない場合
 				return	(IntPtr)Ddeml.DDE_FNOTPROCESSED;
@@ -251,11 +249,13 @@ public class Client{
 
 		uint	wLength		= Ddeml.DdeGetData( wHRslt , null , 0 , 0 );				//データ変換1 データサイズ取得
 		if ( wLength == 0 ){
+			Ddeml.DdeFreeDataHandle( wHRslt );							//データハンドルを開放
 			return	false;
 		}
 		byte[]	wPData		= new byte[wLength];							// 保存データの作成
 		wLength			= Ddeml.DdeGetData( wHRslt , wPData , wLength , 0 );			//データ変換2 データ複写
 		if( wLength == 0 ){
+			Ddeml.DdeFreeDataHandle( wHRslt );							//データハンドルを開放
 			return	false;
 		}
 		// The data is copied to a managed array before the handle is freed, so trgContent owns its

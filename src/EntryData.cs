@@ -244,7 +244,9 @@ namespace DdeCnt
 			if(idInst == 0)
 				return;
 			// A topic already present is replaced by a fresh entry with an empty item list, and
-			// its previous conversation handle stays in cnvDic.
+			// its previous conversation handle is dropped from cnvDic.
+			if(tpcDic.ContainsKey(trgTopic))
+				cnvDic.Remove(tpcDic[trgTopic].HConv);
 			tpc = new topicEntry(trgConv);
 			cnvDic[trgConv] = trgTopic;
 			tpcDic[trgTopic] = tpc;

@@ -100,12 +100,9 @@ public class Server{
 		srvEntry.FreeStringHdl( wHdlTopic );
 		srvEntry.FreeStringHdl( wHdlItem );
 
-        if (wRtn)
-        {
-            // Only the front entry is removed, so a failed post leaves its value at the front of
-            // the queue.
-            postItemList.RemoveAt(0);
-        }
+        // The front entry is removed whether or not the post succeeded, so no stale value stays
+        // at the front of the queue.
+        postItemList.RemoveAt(0);
 		return	wRtn;
 	}
 

@@ -118,6 +118,15 @@ public class DdeTests : IDisposable{
 		client.AddItem( tokyo( "7203" ) );
 		client.Uninitialize();
 		Assert.False( server.PostAdvise( tokyo( "7203" , "2510" ) ) );
+		// A second conversation on the same topic replaces the first; the first's end leaves it.
+		Client		wFirst		= new Client();
+		wFirst.Initialize( "Quotes" );
+		wFirst.AddTopic( tokyo( "" ) );
+		client.Initialize( "Quotes" );
+		client.AddTopic( tokyo( "" ) );
+		client.AddItem( tokyo( "7203" ) );
+		wFirst.Uninitialize();
+		Assert.True( server.PostAdvise( tokyo( "7203" , "2510" ) ) );
 	}
 }
 
