@@ -14,7 +14,7 @@ namespace DdeCnt
 		/// Code page passed to every string-handle create and query call so they agree on the
 		/// encoding.
 		/// </summary>
-		private const int codePage = 1004;
+		private const int codePage = Ddeml.CP_WINANSI;
 		private class serviceEntry
 		{
 			private string str;
