@@ -46,12 +46,11 @@ public class Client{
 	
 //■■終了処理
 	public void Uninitialize(){
-		bool		wRtnDdeRes	= true;
 		// Topics are removed before DdeUninitialize, while the instance id is still valid for
 		// ending their conversations.
 		cliEntry.RemoveAllTopic();						//全トピックの廃止
 		if( cliEntry.IdInst != 0 ){
-			wRtnDdeRes		= Ddeml.DdeUninitialize( cliEntry.IdInst );	//IDの廃棄
+			Ddeml.DdeUninitialize( cliEntry.IdInst );	//IDの廃棄
 		}
 		cliEntry.Clear();
 	}
