@@ -245,8 +245,7 @@ namespace DdeCnt
 				return;
 			// A topic already present is replaced by a fresh entry with an empty item list, and
 			// its previous conversation handle is dropped from cnvDic.
-			if(ContainsTopic(trgTopic))
-				cnvDic.Remove(tpcDic[trgTopic].HConv);
+			RemoveTopic(trgTopic);
 			tpc = new topicEntry(trgConv);
 			cnvDic[trgConv] = trgTopic;
 			tpcDic[trgTopic] = tpc;
